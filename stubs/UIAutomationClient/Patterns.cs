@@ -15,13 +15,18 @@ namespace System.Windows.Automation {
 		}
 	}
 
-	public class InvokePattern {
+	public abstract class BasePattern {
+		protected readonly AutomationElement element;
+
+		internal BasePattern( AutomationElement element ) {
+			this.element = element;
+		}
+	}
+
+	public class InvokePattern : BasePattern {
 		public static readonly AutomationPattern Pattern = new AutomationPattern( e => e.ControlType == ControlType.TabItem ? new InvokePattern( e ) : null );
 
-		private readonly AutomationElement element;
-
-		private InvokePattern( AutomationElement element ) {
-			this.element = element;
+		private InvokePattern( AutomationElement element ) : base( element ) {
 		}
 
 		public void Invoke() {
@@ -30,13 +35,10 @@ namespace System.Windows.Automation {
 		}
 	}
 
-	public class SelectionItemPattern {
+	public class SelectionItemPattern : BasePattern {
 		public static readonly AutomationPattern Pattern = new AutomationPattern( e => e.ControlType == ControlType.ListItem ? new SelectionItemPattern( e ) : null );
 
-		private readonly AutomationElement element;
-
-		private SelectionItemPattern( AutomationElement element ) {
-			this.element = element;
+		private SelectionItemPattern( AutomationElement element ) : base( element ) {
 		}
 
 		public void Select() {
@@ -45,13 +47,10 @@ namespace System.Windows.Automation {
 		}
 	}
 
-	public class ValuePattern {
+	public class ValuePattern : BasePattern {
 		public static readonly AutomationPattern Pattern = new AutomationPattern( e => e.ControlType == ControlType.Edit ? new ValuePattern( e ) : null );
 
-		private readonly AutomationElement element;
-
-		private ValuePattern( AutomationElement element ) {
-			this.element = element;
+		private ValuePattern( AutomationElement element ) : base( element ) {
 		}
 
 		public ValuePatternInformation Current => new ValuePatternInformation { Value = element.Value };
@@ -61,13 +60,10 @@ namespace System.Windows.Automation {
 		}
 	}
 
-	public class WindowPattern {
+	public class WindowPattern : BasePattern {
 		public static readonly AutomationPattern Pattern = new AutomationPattern( e => e.ControlType == ControlType.Window ? new WindowPattern( e ) : null );
 
-		private readonly AutomationElement element;
-
-		private WindowPattern( AutomationElement element ) {
-			this.element = element;
+		private WindowPattern( AutomationElement element ) : base( element ) {
 		}
 
 		public WindowPatternInformation Current => new WindowPatternInformation { WindowVisualState = element.VisualState };

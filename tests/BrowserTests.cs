@@ -71,6 +71,17 @@ public class BrowserTests {
 	}
 
 	[Fact]
+	public void SyncEdgeSearchPassesOverAStoreAppFrameWithoutTabs() {
+		AutomationElement desktop = AutomationElement.RootElement = AutomationElement.Parse( string.Join( "\n",
+			"Window|電卓|ApplicationFrameWindow|Minimized",
+			"Window|Yahoo!メール - Microsoft Edge|ApplicationFrameWindow|Minimized", "\tPane||Windows.UI.Core.CoreWindow", "\t\tListItem|Yahoo!メール タブ" ) );
+
+		Assert.True( controller.Open( Browser( "Edge" ) ) );
+
+		Assert.True( Find( desktop, "Yahoo!メール タブ" ).Selected );
+	}
+
+	[Fact]
 	public void WithNoTabFoundFirefoxIsStartedOnTheUrl() {
 		AutomationElement.RootElement = AutomationElement.Parse( string.Empty );
 		string dir = Temp.Dir();

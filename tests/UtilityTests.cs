@@ -19,16 +19,20 @@ public class UtilityTests {
 	}
 
 	[Fact]
-	public void ExeFilesAreListedWithTheirVersionInfoDownTheFolders() {
+	public void ExeFilesAreListedWithTheirVersionInfoDownTheFoldersTheRunningOneFirst() {
 		CopyOfTheProgram( "Yahoo_MailChecker.exe" );
-		CopyOfTheProgram( Path.Combine( "old", "Yahoo_MailChecker.exe" ) );
+		CopyOfTheProgram( Path.Combine( "old", "a.exe" ) );
+		FileInfoClass own = CopyOfTheProgram( Path.GetFileName( System.Windows.Forms.Application.ExecutablePath ) );
 		File.WriteAllText( Path.Combine( dir, "readme.txt" ), "" );
 
 		var list = FileInfoClass.GetDataList( dir );
+		list.Sort();
 
-		Assert.Equal( 2, list.Count );
+		Assert.Equal( new[] { own.FileName, "a.exe", "Yahoo_MailChecker.exe" }, list.Select( f => f.FileName ) );
 		Assert.All( list, f => Assert.Equal( "Yahoo_MailChecker", f.Title ) );
 		Assert.All( list, f => Assert.Equal( "1.0.0.0", f.Version ) );
+		Assert.Equal( 0, own.CompareTo( own ) );
+		Assert.True( list[1].CompareTo( own ) > 0 );
 	}
 
 	[Fact]
@@ -42,6 +46,10 @@ public class UtilityTests {
 		Assert.Equal( "Yahoo_MailChecker (3).exe", copy.Copy().Info.FileName );
 		Assert.Equal( "Yahoo_MailChecker (2).exe", copy.Info.FileName );
 		Assert.Equal( "1.0.0.0", copy.Info.Version );
+
+		var dotted = new UtilData( CopyOfTheProgram( "Mail.Checker v1.2.exe" ) );
+		Assert.Equal( "Mail.Checker v1.2 (2).exe", dotted.Copy().Info.FileName );
+		Assert.Equal( "Mail.Checker v1.2 (1).exe", dotted.Info.FileName );
 	}
 
 	[Fact]

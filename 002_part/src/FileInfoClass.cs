@@ -52,11 +52,13 @@ namespace ユーティリティ
 			if( f == null )
 				return -1;
 
-			// This application's own executable always sorts first, regardless of the other file.
+			// This application's own executable always sorts first; against itself it is equal.
 			if( string.Equals(
 				Path.GetFileName( Application.ExecutablePath ),
 				this.FileName ) == true )
-				return -1;
+				return string.Equals( this.FileName, f.FileName ) ? 0 : -1;
+			if( string.Equals( Path.GetFileName( Application.ExecutablePath ), f.FileName ) == true )
+				return 1;
 
 			return this.FileName.CompareTo( f.FileName );
 		}
@@ -153,9 +155,9 @@ namespace ユーティリティ
 		}
 		public static string GetFilePath( string dir, string name, int index, string ext )
 		{
-			// Drops any directory part, a trailing " (n)" and the extension from name, so "Tool
-			// (3).exe" yields "Tool".
-			var m = Regex.Match( name, @"^(.*?\\)?(?<name>.+?)(\s*\(\d+\))?(\..+?)?$" );
+			// Drops any directory part, a trailing " (n)" and the extension ext from name, so "Tool
+			// (3).exe" yields "Tool"; other dots stay in the name.
+			var m = Regex.Match( name, @"^(.*?\\)?(?<name>.+?)(\s*\(\d+\))?(" + Regex.Escape( ext ) + ")?$", RegexOptions.IgnoreCase );
 			// Result is dir\name (index)ext, e.g. C:\x, Tool, 2, .exe gives C:\x\Tool (2).exe.
 			var file = string.Format( @"{1}{0}{2} ({3}){4}",
 									Path.DirectorySeparatorChar,

@@ -83,11 +83,11 @@ namespace ユーティリティ {
 		public string IconLocation {
 			get { return string.Format( "{0},{1}", IconPath, IconIndex ); }
 			set {
-				// Splitting on every comma means a path that contains a comma is cut at the first
-				// comma. An index that is missing or not a number leaves IconIndex at 0.
-				string[] loc = value.Split( ',' );
-				IconPath = loc[0];
-				int.TryParse( loc.Length < 2 ? "0" : loc[1], out IconIndex );
+				// The index follows the last comma, so a path may contain commas. An index that is
+				// missing or not a number leaves IconIndex at 0.
+				int i = value.LastIndexOf( ',' );
+				IconPath = i < 0 ? value : value.Remove( i );
+				int.TryParse( value.Substring( i + 1 ), out IconIndex );
 			}
 		}
 
@@ -283,9 +283,9 @@ namespace ユーティリティ {
 		/// ------------------------------------------------------------
 		public static string GetFilePath( string dir, string name, int index, string ext ) {
 			// The pattern drops an optional leading "folder\" part, a trailing " (n)" counter and
-			// an extension, so numbering restarts from the bare name. For example "App (3).exe"
+			// the extension ext, so numbering restarts from the bare name. For example "App (3)"
 			// yields "App", and the result becomes "dir\App (1).lnk" if that file is free.
-			string show_name = Regex.Match( name, @"^(.*?\\)?(?<name>.+?)(\s*\(\d+\))?(\..+?)?$" ).Groups["name"].Value;
+			string show_name = Regex.Match( name, @"^(.*?\\)?(?<name>.+?)(\s*\(\d+\))?(" + Regex.Escape( ext ) + ")?$", RegexOptions.IgnoreCase ).Groups["name"].Value;
 			// The result always carries a " (n)" suffix, even when the plain name is free.
 			// Argument order is dir, separator, name, index, ext, matching the {1}{0}{2}{3}{4}
 			// layout.

@@ -115,9 +115,11 @@ namespace ユーティリティ
 			if( f.Info == null )
 				return 1;
 				
-			// Negated so higher version strings sort first; the comparison is textual, so "10.0"
-			// sorts before "9.0" in this negated order.
-			int d = -string.Compare( this.Info.Version, f.Info.Version );
+			// Negated so higher versions sort first, "10.0" before "9.0"; a version that does not
+			// parse sorts last.
+			Version.TryParse( this.Info.Version, out Version v1 );
+			Version.TryParse( f.Info.Version, out Version v2 );
+			int d = -Comparer<Version>.Default.Compare( v1, v2 );
 			if( d != 0 )
 			{
 				return d;
@@ -316,12 +318,12 @@ namespace ユーティリティ
 		{
 			try
 			{
-				// Stops at the first failed delete, leaving the list intact including shortcuts
-				// already removed.
-				foreach( var s in this.StartupList )
+				// Stops at the first failed delete; the shortcuts already removed leave the list.
+				foreach( var s in this.StartupList.ToList() )
 				{
 					if( s.Delete( false ) == false )
 						return false;
+					this.StartupList.Remove( s );
 				}
 				this.StartupList.Clear();
 
@@ -353,8 +355,8 @@ namespace ユーティリティ
 			{
 				int pid;
 				GetWindowThreadProcessId( hWnd, out pid );
-				var proc = Process.GetProcessById(pid);
-				return proc.MainModule.FileName;
+				using( var proc = Process.GetProcessById(pid) )
+					return proc.MainModule.FileName;
 			}
 			catch
 			{

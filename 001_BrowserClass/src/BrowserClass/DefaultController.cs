@@ -17,11 +17,11 @@ namespace BrowserClass {
 				// The URL is started as the file name, so the shell opens it in whatever browser
 				// is registered as the default.
 				process.StartInfo.FileName = TargetUrl;
-				process.Start();
-				pID = process.Id;
+				// A running browser may take the URL over, so that no process is started.
+				pID = process.Start() ? process.Id : 0;
 				// MainWindowHandle is read right after Start and may still be zero if the window
 				// is not created yet.
-				wHandle = process.MainWindowHandle;
+				wHandle = pID != 0 ? process.MainWindowHandle : IntPtr.Zero;
 				return true;
 			}
 			catch {

@@ -66,12 +66,9 @@ namespace BrowserClass {
 				// share, so every such window is searched.
 				AutomationElementCollection roots = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"ApplicationFrameWindow" ) );
 				foreach( AutomationElement root in roots ) {
-					// 最小化されているウィンドウを探す
-					MaximizeWindow( root, NotMaximize );
-
-					// If a frame window has no CoreWindow child, FindFirst returns null and the
-					// catch turns the whole search into false.
+					// A frame window with no CoreWindow child is not searched.
 					AutomationElement coreWindow = root.FindFirst( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"Windows.UI.Core.CoreWindow" ) );
+					if( coreWindow == null ) continue;
 					AutomationElementCollection list = coreWindow.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.LocalizedControlTypeProperty, @"list item" ) );
 					foreach( AutomationElement element in list ) {
 						var current = element.Current;
@@ -80,6 +77,9 @@ namespace BrowserClass {
 						if( !( current.Name.EndsWith( $"{TargetTitle} タブ" ) || string.Equals( current.Name, $"{LoginTitle} タブ" ) ) ) continue;
 
 						if( element.TryGetCurrentPattern( SelectionItemPattern.Pattern, out object obj ) ) {
+							// 最小化されているウィンドウを探す
+							MaximizeWindow( root, NotMaximize );
+
 							var item = obj as SelectionItemPattern;
 							item.Select();
 							return true;

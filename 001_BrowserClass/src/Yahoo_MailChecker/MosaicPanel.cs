@@ -27,6 +27,7 @@ namespace Yahoo_MailChecker
         public void DoStart(Control ctrl)
         {
             // Snapshot taken once; DoStep needs it and throws if DoStart was never called.
+            this._bmp?.Dispose();
             Bitmap dest = this._bmp = new Bitmap(ctrl.Width, ctrl.Height);
             ctrl.DrawToBitmap(dest, new Rectangle(0, 0, dest.Width, dest.Height));
         }
@@ -34,6 +35,7 @@ namespace Yahoo_MailChecker
         {
             // Each step paints onto a fresh copy of the snapshot, so mosaics never accumulate
             // across calls.
+            if (this.bitmap != this._bmp) { this.bitmap?.Dispose(); }
             Bitmap bmp = this.bitmap = this._bmp.Clone() as Bitmap;
             Random r = new Random();
             int cell = r.Next(4, 16);
@@ -95,6 +97,7 @@ namespace Yahoo_MailChecker
                 int a = val * 255 / 8;
                 Image img = !this.timer.Enabled ? this.bitmap : GetBrightImage(this.bitmap, tv);
                 e.Graphics.DrawImage(img, 0, 0);
+                if (img != this.bitmap) { img.Dispose(); }
                 if (!this.timer.Enabled) { return; }
                 // When bitmap is a mosaic clone rather than the plain snapshot, only the image is
                 // drawn and no message box.

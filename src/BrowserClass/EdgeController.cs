@@ -172,9 +172,7 @@ namespace BrowserClass {
 				AutomationElement window = element.FindFirst( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"Windows.UI.Core.CoreWindow" ) );
 				AutomationElement edit = window.FindFirst( TreeScope.Children, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.Edit ) );
 				if( edit.TryGetCurrentPattern( ValuePattern.Pattern, out object pattern ) ) {
-					var property = pattern as ValuePattern;
-					var current = property.Current;
-					return current.Value;
+					return ( pattern as ValuePattern ).Current.Value;
 				}
 				return string.Empty;
 			}

@@ -67,10 +67,9 @@ namespace BrowserClass {
 				// what picks out Edge.
 				AutomationElementCollection roots = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"Chrome_WidgetWin_1" ) );
 				foreach( AutomationElement root in roots ) {
-					AutomationElement.AutomationElementInformation info1 = root.Current;
 					// The title suffix contains a zero-width space (U+200B) between the two words,
 					// and it must be kept for the match to succeed.
-					if( info1.Name.EndsWith( " - Microsoft\u200B Edge" ) ) {
+					if( root.Current.Name.EndsWith( " - Microsoft\u200B Edge" ) ) {
 						// 最小化されているウィンドウを探す
 						MaximizeWindow( root, NotMaximize );
 
@@ -79,8 +78,7 @@ namespace BrowserClass {
 						AutomationElement regionView = root.FindFirst( TreeScope.Subtree, new PropertyCondition( AutomationElement.ClassNameProperty, @"TabStripRegionView" ) );
 						AutomationElementCollection tabitems = regionView.FindAll( TreeScope.Subtree, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.TabItem ) );
 						foreach( AutomationElement element in tabitems ) {
-							AutomationElement.AutomationElementInformation info2 = element.Current;
-							string title = info2.Name;
+							string title = element.Current.Name;
 							// A sleeping tab gets " - 休止中" appended to its name, so it is removed
 							// before matching.
 							title = Regex.Replace( title, @" - 休止中$", string.Empty );
@@ -175,9 +173,7 @@ namespace BrowserClass {
 				AutomationElement tool = element.FindFirst( TreeScope.Subtree, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.ToolBar ) );
 				AutomationElement edit = tool.FindFirst( TreeScope.Subtree, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.Edit ) );
 				if( edit.TryGetCurrentPattern( ValuePattern.Pattern, out object pattern ) ) {
-					var property = pattern as ValuePattern;
-					var current = property.Current;
-					return current.Value;
+					return ( pattern as ValuePattern ).Current.Value;
 				}
 				return string.Empty;
 			}

@@ -30,10 +30,9 @@ namespace BrowserClass {
 			try {
 				AutomationElementCollection roots = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"MozillaWindowClass" ) );
 				foreach( AutomationElement root in roots ) {
-					AutomationElement.AutomationElementInformation info1 = root.Current;
 					// The separator before "Mozilla Firefox" is an em dash, not a hyphen; changing
 					// it stops every window from matching.
-					if( info1.Name.EndsWith( @" — Mozilla Firefox" ) ) {
+					if( root.Current.Name.EndsWith( @" — Mozilla Firefox" ) ) {
 						// 最小化されているウィンドウを探す
 						MaximizeWindow( root, NotMaximize );
 
@@ -42,8 +41,7 @@ namespace BrowserClass {
 						AutomationElement tabs = root.FindFirst( TreeScope.Subtree, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.Tab ) );
 						AutomationElementCollection tabitems = tabs.FindAll( TreeScope.Subtree, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.TabItem ) );
 						foreach( AutomationElement element in tabitems ) {
-							AutomationElement.AutomationElementInformation info2 = element.Current;
-							string title = info2.Name;
+							string title = element.Current.Name;
 							// In debug mode every tab title is appended to debug.txt in the
 							// working directory, so the file grows with each search.
 							if( Program.IsDebug ) File.AppendAllText( "debug.txt", $"Title:{title}\r\n" );
@@ -147,9 +145,7 @@ namespace BrowserClass {
 				AutomationElement cmbNav = tool.FindFirst( TreeScope.Children, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.ComboBox ) );
 				AutomationElement edit = cmbNav.FindFirst( TreeScope.Children, new PropertyCondition( AutomationElement.ControlTypeProperty, ControlType.Edit ) );
 				if( edit.TryGetCurrentPattern( ValuePattern.Pattern, out object pattern ) ) {
-					var property = pattern as ValuePattern;
-					var current = property.Current;
-					return current.Value;
+					return ( pattern as ValuePattern ).Current.Value;
 				}
 
 				return string.Empty;

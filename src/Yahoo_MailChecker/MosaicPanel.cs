@@ -109,9 +109,8 @@ namespace Yahoo_MailChecker
                 // Message box uses the preview colour at full value and low saturation; white
                 // becomes WhiteSmoke.
                 c = c.Equals(Color.White) ? Color.WhiteSmoke : HsvColor.ToRgb(hsv);
-                int r = c.R, g = c.G, b = c.B;
                 Rectangle rect = this.GetRectangle(e.Graphics, this.message, 20);
-                using (SolidBrush brush = new SolidBrush(Color.FromArgb(a, r, g, b))) {
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(a, c))) {
                     e.Graphics.FillRectangle(brush, rect);
                 }
                 rect.Inflate(-5, -5);
@@ -142,7 +141,6 @@ namespace Yahoo_MailChecker
         }
         private Rectangle GetRectangle(Graphics g, String text, int margin)
         {
-            StringFormat sf = new StringFormat();
             SizeF size = g.MeasureString(text, this.Font);
             int w = (int)Math.Ceiling(size.Width) + margin * 2;
             int h = (int)Math.Ceiling(size.Height) + margin * 2;

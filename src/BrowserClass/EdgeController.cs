@@ -97,9 +97,9 @@ namespace BrowserClass {
 			try {
 				// Unlike the Chromium and Firefox controllers, no title filter is applied, because
 				// the frame window title does not identify Edge.
-				AutomationElementCollection root = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"ApplicationFrameWindow" ) );
+				AutomationElementCollection roots = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"ApplicationFrameWindow" ) );
 				List<AutomationElement> list = new List<AutomationElement>();
-				foreach( AutomationElement element in root ) {
+				foreach( AutomationElement element in roots ) {
 					list.Add( element );
 				}
 

@@ -101,9 +101,9 @@ namespace BrowserClass {
 
 		public bool ActivateAsync() {
 			try {
-				AutomationElementCollection root = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"Chrome_WidgetWin_1" ) );
+				AutomationElementCollection roots = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"Chrome_WidgetWin_1" ) );
 				List<AutomationElement> list = new List<AutomationElement>();
-				foreach( AutomationElement element in root ) {
+				foreach( AutomationElement element in roots ) {
 					if( element.Current.Name.EndsWith( " - Microsoft\u200B Edge" ) ) {
 						list.Add( element );
 					}

@@ -13,8 +13,7 @@ namespace BrowserClass {
 		}
 
 		/// <summary>
-		/// Firefox is started through the shared base logic, presumably with the file given to the
-		/// constructor.
+		/// Firefox is started through the shared base logic, with the file given to the constructor.
 		/// </summary>
 		public override bool Run() {
 			return RunBase();
@@ -66,9 +65,9 @@ namespace BrowserClass {
 
 		public bool ActivateAsync() {
 			try {
-				AutomationElementCollection root = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"MozillaWindowClass" ) );
+				AutomationElementCollection roots = AutomationElement.RootElement.FindAll( TreeScope.Children, new PropertyCondition( AutomationElement.ClassNameProperty, @"MozillaWindowClass" ) );
 				List<AutomationElement> list = new List<AutomationElement>();
-				foreach( AutomationElement element in root ) {
+				foreach( AutomationElement element in roots ) {
 					if( element.Current.Name.EndsWith( @" — Mozilla Firefox" ) ) {
 						list.Add( element );
 					}

@@ -187,11 +187,11 @@ namespace Yahoo_MailChecker
         public static Color GetPaleRandomColor(Random r)
         {
             // Channels drawn from 200..255 keep colours pale.
-            int a = 200;
-            int b = 256;
-            int red = r.Next(a, b);
-            int green = r.Next(a, b);
-            int blue = r.Next(a, b);
+            int min = 200;
+            int max = 256;
+            int red = r.Next(min, max);
+            int green = r.Next(min, max);
+            int blue = r.Next(min, max);
             return Color.FromArgb(red, green, blue);
         }
         protected override void Dispose(bool disposing)

@@ -149,9 +149,9 @@ namespace ユーティリティ
 				return this.FullName;
 
 			var dir = Path.GetDirectoryName( this.FullName );
-			var tit = Path.GetFileNameWithoutExtension( this.FullName );
+			var title = Path.GetFileNameWithoutExtension( this.FullName );
 			var ext = Path.GetExtension( this.FullName );
-			return GetFilePath( dir, tit, 1, ext );
+			return GetFilePath( dir, title, 1, ext );
 		}
 		public static string GetFilePath( string dir, string name, int index, string ext )
 		{
